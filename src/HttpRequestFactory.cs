@@ -1,5 +1,4 @@
 using DallaTor;
-using Windows.Web.Http;
 
 namespace DallaTor
 {

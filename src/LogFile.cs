@@ -4,7 +4,6 @@
  */
 using System;
 using Windows.Storage;
-using Windows.UI.Popups;
 
 namespace DallaTor
 {
