@@ -286,11 +286,11 @@ namespace DallaTor
             }
             _workingTransactions.Clear();
 
-            foreach (var x in _waitingTransactions)
+            foreach (var x in _waitingResponseTransactions.Values)
             {
                 (x as PositiveSipcTransaction).ResponseReceived(SipcResponse.SendFaild);
             }
-            _waitingTransactions.Clear();
+            _waitingResponseTransactions.Clear();
 
             _socket = null;
             OnDisconnected(this);
@@ -366,6 +366,11 @@ namespace DallaTor
                 {
                     System.Diagnostics.Debugger.Break();
                 }
+            }
+            else if (method == "M")
+            {
+                /// 消息
+                OnMessageReceived(response);
             }
             else
             {

@@ -14,6 +14,7 @@ namespace DallaTor
         public SipcResponse(string header)
         {
             DisplayHeader = header;
+            IsReceivedResponse = true;
 
             var headers = header.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var head in headers)
@@ -204,7 +205,10 @@ namespace DallaTor
         {
             get
             {
-                return new SipcResponse();
+                return new SipcResponse()
+                {
+                    IsSendFail = true
+                };
             }
         }
 

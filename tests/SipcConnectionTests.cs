@@ -90,7 +90,7 @@ namespace DallaTor
             Thread.Sleep(50);
             Write("ok");
             var answer = Wait(firstAnswer);
-            Assert.Equal((200, "200 OK", "ok"), (answer.StatusCode, answer.Status, answer.Body));
+            Assert.Equal((200, "200 OK", "ok", true), (answer.StatusCode, answer.Status, answer.Body, answer.IsReceivedResponse));
 
             var second = Send(_connection.CreateMessage("R"));
             var third = Send(_connection.CreateMessage("S"));
@@ -148,6 +148,51 @@ namespace DallaTor
         {
             Assert.False(Connected(cb => SipcConnection.Null.Connect("127.0.0.1", Port, cb)));
             Assert.Null(SipcConnection.Null.CreateMessage("R"));
+        }
+
+        [Fact]
+        public void ServerRequests_ReachTheirOwnHandler()
+        {
+            ConnectDirect();
+            var message = Start<SipcResponse>(done => _connection.OnMessageReceived = done);
+            var notify = Start<SipcResponse>(done => _connection.OnNotifyReceived = done);
+            Write("M 9 SIP-C/4.0\r\nF: 9\r\nI: 5\r\nQ: 1 M\r\nL: 5\r\n\r\nhello" +
+                  "BN 9 SIP-C/4.0\r\nF: 9\r\nI: 6\r\nQ: 1 BN\r\nL: 4\r\n\r\nnote");
+            Assert.Equal("hello", Wait(message).Body);
+            Assert.Equal("note", Wait(notify).Body);
+        }
+
+        [Fact]
+        public void Disconnect_AnswersTheWaitingRequestAndAllowsAReconnect()
+        {
+            ConnectDirect();
+            var disconnected = Start<SipcConnection>(done => _connection.OnDisconnected = done);
+            var answer = Send(_connection.CreateMessage("R"));
+            Read("\r\n\r\n");
+            _server.Close();
+            Assert.True(Wait(answer).IsSendFail);
+            Wait(disconnected);
+
+            ConnectDirect();
+            Assert.Equal(200, FirstExchange().Answer.StatusCode);
+        }
+
+        [Fact]
+        public void SendPackage_WithoutAConnection_CallsBackASendFailure()
+        {
+            Assert.True(Wait(Send(_connection.CreateMessage("R"))).IsSendFail);
+            Assert.True(Wait(Start<SipcResponse>(done => SipcConnection.Null.SendPackage(null, done))).IsSendFail);
+        }
+
+        [Fact]
+        public void Log_HoldsTheRequestAndTheAnswersHeader()
+        {
+            ConnectDirect();
+            var method = "T" + Guid.NewGuid().ToString("N");
+            var request = FirstExchange(method).Request;
+            var log = File.ReadAllText("DallaTor.log");
+            Assert.Contains(request, log);
+            Assert.Contains("SIP-C/4.0 200 OK\r\nI: 1\r\nQ: 1 " + method + "\r\n", log);
         }
 
         [Fact]
