@@ -15,7 +15,7 @@ namespace Windows.Networking
             CanonicalName = hostName;
         }
 
-        public string CanonicalName { get; }
+        internal string CanonicalName { get; }
     }
 }
 

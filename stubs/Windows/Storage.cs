@@ -43,7 +43,7 @@ namespace Windows.Storage
             Path = path;
         }
 
-        public string Path { get; }
+        internal string Path { get; }
     }
 
     public static class FileIO

@@ -35,7 +35,6 @@ namespace Windows.Storage.Streams
 
     public enum InputStreamOptions
     {
-        None,
         Partial
     }
 
