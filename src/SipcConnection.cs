@@ -443,6 +443,7 @@ namespace DallaTor
                                       if (isSucceed == false)
                                       {
                                           /// 网络错误，通知调用方
+                                          _waitingResponseTransactions.Remove(MakeRequestKeyPair(trans.CallId, trans.Cseq));
                                           trans.ResponseReceived(SipcResponse.SendFaild);
                                       }
 
