@@ -104,7 +104,7 @@ namespace Windows.Storage.Streams
         {
             var staged = _staged.ToArray();
             _staged.SetLength(0);
-            return _stream.WriteAsync(new ArrayBuffer(staged, (uint)staged.Length));
+            return _stream.WriteAsync(staged.AsBuffer());
         }
     }
 }
