@@ -26,7 +26,7 @@ namespace DallaTor
         internal override string BuildRequest(int callId)
         {
             CallId = callId;
-            Cseq = Request.Method.Cseq;
+            Cseq = Request.Method?.Cseq;
 
             var headerBuilder = new StringBuilder();
             if (Request.Method != null)

@@ -43,7 +43,7 @@ namespace DallaTor
             get
             {
                 var i = -1L;
-                Int64.TryParse(Value, out i);
+                i = Int64.TryParse(Value, out i) ? i : -1L;
                 
                 return i;
             }
@@ -57,7 +57,7 @@ namespace DallaTor
             get
             {
                 var i = -1;
-                Int32.TryParse(Value, out i);
+                i = Int32.TryParse(Value, out i) ? i : -1;
 
                 return i;
             }
@@ -98,7 +98,7 @@ namespace DallaTor
                                          header.Substring(splitPos, header.Length - splitPos).Trim());
             }
 
-            var pair = header.Split(new[] { ": " }, StringSplitOptions.RemoveEmptyEntries);
+            var pair = header.Split(new[] { ": " }, 2, StringSplitOptions.RemoveEmptyEntries);
             if (pair.Length == 2)
             {
                 return SipcHeader.Create(pair[0].Trim(), pair[1].Trim());

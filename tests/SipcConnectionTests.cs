@@ -100,6 +100,9 @@ namespace DallaTor
             Write("SIP-C/4.0 200 OK\r\nI: 3\r\nQ: 1 S\r\nL: 1\r\n\r\nsSIP-C/4.0 200 OK\r\nI: 2\r\nQ: 2 R\r\nL: 1\r\n\r\nr");
             Assert.Equal("r", Wait(second).Body);
             Assert.Equal("s", Wait(third).Body);
+
+            Send(SipcRequest.Create());
+            Assert.Equal("I: 4\r\n\r\n", Read("I: 4\r\n\r\n"));
         }
 
         [Fact]
