@@ -277,11 +277,15 @@ namespace DallaTor
             return Wait(Start<bool>(done => connect((connection, isSucceed) => done(isSucceed))));
         }
 
-        /// 开始一个以回调结束的操作，返回回调的第一个值
+        /// 开始一个以回调结束的操作，返回回调的第一个值；操作在没有同步上下文时开始，
+        /// 这样 xUnit 不会等待库中仍在进行的接收循环
         private static Task<T> Start<T>(Action<Action<T>> start)
         {
             var result = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
             start(value => result.TrySetResult(value));
+            SynchronizationContext.SetSynchronizationContext(context);
             return result.Task;
         }
 
