@@ -52,7 +52,7 @@ namespace DallaTor
                 // The caller's callback returns before the first read is started.
                 this.AsyncReceived();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Failures from HostName construction or ConnectAsync, such as an unresolvable
                 // host or a refused port, are reported here as false.
@@ -76,7 +76,7 @@ namespace DallaTor
                 await _socket.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(buffer).AsBuffer());
                 isComplete(true);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 isComplete(false);
                 // A failed write is treated as a lost connection.
@@ -99,7 +99,7 @@ namespace DallaTor
                 isComplete(true);
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 isComplete(false);
                 this.OnDisconnected();
@@ -141,7 +141,7 @@ namespace DallaTor
                 // error.
                 this.AsyncReceived();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 OnDisconnected();
                 LogFile.log("Connect to server Error");

@@ -21,7 +21,7 @@ namespace DallaTor
                 var file = await ApplicationData.Current.LocalFolder.CreateFileAsync("DallaTor.log", CreationCollisionOption.OpenIfExists);
                 await FileIO.AppendTextAsync(file, msg + Environment.NewLine);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }

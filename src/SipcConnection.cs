@@ -92,7 +92,6 @@ namespace DallaTor
                                       var buffer = new List<byte>();
                                       socket.OnBufferReceived = (bufs) =>
                                       {
-                                          var m = Encoding.UTF8.GetString(bufs, 0, bufs.Length);
                                           buffer.AddRange(bufs);
 
                                           for (int i = 0;i < buffer.Count;i++)

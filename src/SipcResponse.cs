@@ -154,7 +154,7 @@ namespace DallaTor
         /// </summary>
         public void BuildResponse(SipcHeaderList headers, XmlDocument body)
         {
-            BuildResponse(headers, body.GetXml().ToString());
+            BuildResponse(headers, body.GetXml());
         }
 
         /// <summary>

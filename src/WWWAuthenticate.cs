@@ -84,7 +84,6 @@ namespace DallaTor
                     return;
                 }
 
-                string authtype = temp.Substring(0, index);
                 // Remove keeps the space found at index, so the remainder starts with a space; the
                 // Trim on each key below removes it.
                 temp = temp.Remove(0, index);
