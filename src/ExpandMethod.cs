@@ -123,7 +123,7 @@ namespace DallaTor
             // index is the candidate start position, and keyIndex counts the key bytes matched
             // from it.
             long index = -1, keyIndex = -1;
-            int tmp = Int32.MinValue;
+            int currentByte = Int32.MinValue;
 
             for (index = beginPosition; index < stream.Length; ++index)
             {
@@ -138,8 +138,8 @@ namespace DallaTor
 
                 for (keyIndex = 0; keyIndex < key.Length; ++keyIndex)
                 {
-                    tmp = stream.ReadByte();
-                    if (tmp != key[keyIndex])
+                    currentByte = stream.ReadByte();
+                    if (currentByte != key[keyIndex])
                         break;
                 }
 
@@ -149,7 +149,7 @@ namespace DallaTor
                     return index;
 
                 // ReadByte returns -1 at the end of the stream, so no later candidate can match.
-                if (tmp == -1)
+                if (currentByte == -1)
                     break;
             }
             return -1;

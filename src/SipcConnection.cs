@@ -103,7 +103,7 @@ namespace DallaTor
                                               {
 
                                                   var responseBuffers = buffer.ToArray();
-                                                  if (ParseHttpPorxyHeader(responseBuffers) == false)
+                                                  if (ParseHttpProxyHeader(responseBuffers) == false)
                                                   {
                                                       isComplete(this, false);
                                                       return;
@@ -129,7 +129,7 @@ namespace DallaTor
                                           isComplete(this, false);
                                       };
 
-                                      socket.AsyncSend(MakeHttpPorxyHeader(username, password, host, port),
+                                      socket.AsyncSend(MakeHttpProxyHeader(username, password, host, port),
                                                        (result) =>
                                                        {
                                                            if (result == false)
@@ -227,7 +227,7 @@ namespace DallaTor
         public Action<SipcConnection> OnConnected { get; set; }
 
         /// 解析代理服务器认证头
-        private bool ParseHttpPorxyHeader(byte[] buffer)
+        private bool ParseHttpProxyHeader(byte[] buffer)
         {
             var result = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
             if (result.Contains(" 200 "))
@@ -239,7 +239,7 @@ namespace DallaTor
         }
 
         /// 发送带认证头的连接
-        private string MakeHttpPorxyHeader(string username, string password, string host, string port)
+        private string MakeHttpProxyHeader(string username, string password, string host, string port)
         {
             var buffer = new StringBuilder();
             buffer.Append(string.Format("CONNECT {0}:{1} {2}\r\n", 
@@ -275,19 +275,19 @@ namespace DallaTor
         {
             while (_waitingTransactions.Count > 0)
             {
-                var x = _waitingTransactions.Dequeue() as PositiveSipcTransaction;
-                x.ResponseReceived(SipcResponse.SendFaild);
+                var trans = _waitingTransactions.Dequeue() as PositiveSipcTransaction;
+                trans.ResponseReceived(SipcResponse.SendFailed);
             }
 
-            foreach (var x in _workingTransactions)
+            foreach (var trans in _workingTransactions)
             {
-                (x as PositiveSipcTransaction).ResponseReceived(SipcResponse.SendFaild);
+                (trans as PositiveSipcTransaction).ResponseReceived(SipcResponse.SendFailed);
             }
             _workingTransactions.Clear();
 
-            foreach (var x in _waitingResponseTransactions.Values)
+            foreach (var trans in _waitingResponseTransactions.Values)
             {
-                (x as PositiveSipcTransaction).ResponseReceived(SipcResponse.SendFaild);
+                (trans as PositiveSipcTransaction).ResponseReceived(SipcResponse.SendFailed);
             }
             _waitingResponseTransactions.Clear();
 
@@ -303,8 +303,8 @@ namespace DallaTor
         /// 返回结果为已解析完成的字节长度
         private int ParseHeader(List<byte> buffer, int start, int length)
         {
-            var m = buffer.GetRange(start, length).ToArray();
-            var header = Encoding.UTF8.GetString(m, 0, m.Length);
+            var headerBuffer = buffer.GetRange(start, length).ToArray();
+            var header = Encoding.UTF8.GetString(headerBuffer, 0, headerBuffer.Length);
             var response = new SipcResponse(header);
 
             var bodyLength = response.Header("L").PrimaryHeader.IntValue;
@@ -443,7 +443,7 @@ namespace DallaTor
                                       {
                                           /// 网络错误，通知调用方
                                           _waitingResponseTransactions.Remove(MakeRequestKeyPair(trans.CallId, trans.Cseq));
-                                          trans.ResponseReceived(SipcResponse.SendFaild);
+                                          trans.ResponseReceived(SipcResponse.SendFailed);
                                       }
 
                                       Continue();

@@ -1,6 +1,6 @@
 /*
  * Implements ISipcConnection without ever connecting. Both Connect overloads report failure with
- * this instance, and CreateMessage returns null. SendPackage answers with SipcResponse.SendFaild,
+ * this instance, and CreateMessage returns null. SendPackage answers with SipcResponse.SendFailed,
  * while Clear and the SendResponse methods do nothing. The event properties discard assignments
  * and return a new no-op delegate on every read, so invoking them is harmless and assigned
  * handlers are never called.
@@ -40,8 +40,8 @@ namespace DallaTor
         public void SendPackage(SipcRequest request, Action<SipcResponse> complete = null)
         {
             // complete defaults to null, and the single-argument RaiseSafeEvent also skips the
-            // call if SendFaild is null.
-            complete.RaiseSafeEvent(SipcResponse.SendFaild);
+            // call if SendFailed is null.
+            complete.RaiseSafeEvent(SipcResponse.SendFailed);
         }
 
         public void SendResponse(SipcResponse response)

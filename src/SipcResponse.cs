@@ -201,7 +201,7 @@ namespace DallaTor
         /// <summary>
         /// 发送失败的响应
         /// </summary>
-        internal static SipcResponse SendFaild
+        internal static SipcResponse SendFailed
         {
             get
             {
